@@ -263,6 +263,8 @@ namespace testCanApp
 					// Marks this node's position in the space with a 5x5 red square; normalized
 					// coordinates run from 0 to 1.
 					g.FillRectangle (Brushes.Red, new Rectangle (new Point ((int)(myPosition.NormalizeCoordinate (0) * width), (int)(myPosition.NormalizeCoordinate (1) * height)), new Size (5, 5)));
+					// Mono's Refresh below does not reach the picture boxes inside the tabs.
+					tabControlSpaces.TabPages [i].Controls [0].Invalidate ();
 				}
 			}
 			
