@@ -110,12 +110,18 @@ public class NodeTests : IDisposable
 		return a.Resources.Cast<CanNode.CanStringResource>().Single(r => r.guid == label).value;
 	}
 
+	static bool Overlap(Area a, Area b, int d)
+	{
+		return a.Origin.coordinates[d] < b.Origin.coordinates[d] + b.Vertices[d] && b.Origin.coordinates[d] < a.Origin.coordinates[d] + a.Vertices[d];
+	}
+
 	// Every point held once, and every neighbour list names exactly the areas that touch, with their owners.
 	static bool Fit(params CanNodeForm[] forms)
 	{
 		for (int r = 0; r < 2; r++) {
 			var held = forms.SelectMany(f => Node(f).MyAreas[r].Select(a => new { a, owner = Node(f).guid })).ToList();
 			if (held.Sum(h => h.a.Vertices.Aggregate(1.0, (v, e) => v * e / Position.MaxValue)) != 1) return false;
+			if (held.Any(h => held.Any(o => o.a != h.a && new[] { 0, 1 }.All(d => Overlap(h.a, o.a, d))))) return false;
 			foreach (var h in held) {
 				var touching = held.Where(o => o.a != h.a && o.a.Touches(h.a)).Select(o => o.a.VID + "@" + o.owner).OrderBy(s => s);
 				if (!h.a.Neighbours.Select(n => n.VID + "@" + n.Owner.guid).OrderBy(s => s).SequenceEqual(touching)) return false;
