@@ -56,7 +56,7 @@ namespace testCanApp
 		
 		void node_ResourceSearchCompleted (CanResource resource)
 		{
-			MessageBox.Show("ResourceSearchCompleted:"+resource.ToString());
+			this.BeginInvoke ((MethodInvoker)delegate { MessageBox.Show("ResourceSearchCompleted:"+resource.ToString()); });
 			AddLog("ResourceSearchCompleted:"+resource.ToString());
 		}
 
@@ -265,6 +265,7 @@ namespace testCanApp
 					g.FillRectangle (Brushes.Red, new Rectangle (new Point ((int)(myPosition.NormalizeCoordinate (0) * width), (int)(myPosition.NormalizeCoordinate (1) * height)), new Size (5, 5)));
 					// Mono's Refresh below does not reach the picture boxes inside the tabs.
 					tabControlSpaces.TabPages [i].Controls [0].Invalidate ();
+					g.Dispose ();
 				}
 			}
 			
@@ -298,11 +299,11 @@ namespace testCanApp
 			//Draw the wrapped rectangle on X
 			Rectangle rect2 = new Rectangle ();
 			// The space wraps around, so an area running past the right edge has its overflowing
-			// part drawn again starting at x = 0, with its width taken modulo Position.MaxValue.
+			// part drawn again starting at x = 0, as wide as its far edge taken modulo Position.MaxValue.
 			if (rect.Width + rect.Left > width) {
 				rect2.X = 0;
 				rect2.Y = (int)((double)a.Origin.coordinates [1] / (double)Position.MaxValue * height);
-				rect2.Width = (int)((double)(a.Vertices [0] % Position.MaxValue) / (double)Position.MaxValue * width);
+				rect2.Width = (int)((double)((a.Origin.coordinates [0] + a.Vertices [0]) % Position.MaxValue) / (double)Position.MaxValue * width);
 				rect2.Height = (int)((double)a.Vertices [1] / (double)Position.MaxValue * height);
 				rect2.Height = rect.Height + rect.Top > height ? height : rect2.Height;
 				g.FillRectangle (bnode, rect2);
@@ -313,7 +314,7 @@ namespace testCanApp
 				rect2.X = (int)((double)a.Origin.coordinates [0] / (double)Position.MaxValue * width);
 				rect2.Y = 0;
 				rect2.Width = (int)((double)a.Vertices [0] / (double)Position.MaxValue * width);
-				rect2.Height = (int)((double)(a.Vertices [1] % Position.MaxValue) / (double)Position.MaxValue * height);
+				rect2.Height = (int)((double)((a.Origin.coordinates [1] + a.Vertices [1]) % Position.MaxValue) / (double)Position.MaxValue * height);
 				rect2.Width = rect.Width + rect.Left > width ? width : rect2.Width;
 				g.FillRectangle (bnode, rect2);
 				g.DrawRectangle (Pens.Black, rect2);
@@ -322,8 +323,8 @@ namespace testCanApp
 			if (rect.Height + rect.Top > height && rect.Width + rect.Left > width) {
 				rect2.X = 0;
 				rect2.Y = 0;
-				rect2.Width = (int)((double)(a.Vertices [0] % Position.MaxValue) / (double)Position.MaxValue * width);
-				rect2.Height = (int)((double)(a.Vertices [1] % Position.MaxValue) / (double)Position.MaxValue * height);
+				rect2.Width = (int)((double)((a.Origin.coordinates [0] + a.Vertices [0]) % Position.MaxValue) / (double)Position.MaxValue * width);
+				rect2.Height = (int)((double)((a.Origin.coordinates [1] + a.Vertices [1]) % Position.MaxValue) / (double)Position.MaxValue * height);
 				g.FillRectangle (bnode, rect2);
 				g.DrawRectangle (Pens.Black, rect2);
 			}
@@ -354,6 +355,7 @@ namespace testCanApp
 			if (dlg.ShowDialog () == DialogResult.OK) {
 				node.AddStringResource (dlg.label, dlg.value);
 			}
+			dlg.Dispose ();
 		}
 		void buttonGetResource_Click (object sender, EventArgs e)
 		{
@@ -361,6 +363,7 @@ namespace testCanApp
 			if (dlg.ShowDialog () == DialogResult.OK) {
 				node.SearchResource (dlg.ResourceGuid, dlg.Realty);
 			}
+			dlg.Dispose ();
 		}
 		protected override void OnClosed(EventArgs e){
 			// Connections are closed before the form finishes closing.
