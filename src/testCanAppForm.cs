@@ -284,10 +284,10 @@ namespace testCanApp
 			// Scales a space coordinate to pixels: an origin at three quarters of
 			// Position.MaxValue lands at x = 0.75 * 200 = 150. Vertices hold the extent of the
 			// area, not a far corner, so they are scaled the same way into width and height.
-			rect.X = (int)((double)a.Origin.coordinates [0] / (double)Position.MaxValue * width);
-			rect.Y = (int)((double)a.Origin.coordinates [1] / (double)Position.MaxValue * height);
-			rect.Width = (int)((double)a.Vertices [0] / (double)Position.MaxValue * width);
-			rect.Height = (int)((double)a.Vertices [1] / (double)Position.MaxValue * height); 
+			rect.X = (int)((double)a.Origin.coordinates [0] / Position.MaxValue * width);
+			rect.Y = (int)((double)a.Origin.coordinates [1] / Position.MaxValue * height);
+			rect.Width = (int)((double)a.Vertices [0] / Position.MaxValue * width);
+			rect.Height = (int)((double)a.Vertices [1] / Position.MaxValue * height); 
 			// Clamps the rectangle so it is never drawn past the 200x200 bitmap; the wrap checks
 			// below compare the same sums against the edge.
 			rect.Width = rect.Width + rect.Left > width ? width : rect.Width;
@@ -302,19 +302,19 @@ namespace testCanApp
 			// part drawn again starting at x = 0, as wide as its far edge taken modulo Position.MaxValue.
 			if (rect.Width + rect.Left > width) {
 				rect2.X = 0;
-				rect2.Y = (int)((double)a.Origin.coordinates [1] / (double)Position.MaxValue * height);
-				rect2.Width = (int)((double)((a.Origin.coordinates [0] + a.Vertices [0]) % Position.MaxValue) / (double)Position.MaxValue * width);
-				rect2.Height = (int)((double)a.Vertices [1] / (double)Position.MaxValue * height);
+				rect2.Y = (int)((double)a.Origin.coordinates [1] / Position.MaxValue * height);
+				rect2.Width = (int)((double)((a.Origin.coordinates [0] + a.Vertices [0]) % Position.MaxValue) / Position.MaxValue * width);
+				rect2.Height = (int)((double)a.Vertices [1] / Position.MaxValue * height);
 				rect2.Height = rect.Height + rect.Top > height ? height : rect2.Height;
 				g.FillRectangle (bnode, rect2);
 				g.DrawRectangle (Pens.Black, rect2);
 			}
 			//Draw the wrapped rectangle on Y
 			if (rect.Height + rect.Top > height) {
-				rect2.X = (int)((double)a.Origin.coordinates [0] / (double)Position.MaxValue * width);
+				rect2.X = (int)((double)a.Origin.coordinates [0] / Position.MaxValue * width);
 				rect2.Y = 0;
-				rect2.Width = (int)((double)a.Vertices [0] / (double)Position.MaxValue * width);
-				rect2.Height = (int)((double)((a.Origin.coordinates [1] + a.Vertices [1]) % Position.MaxValue) / (double)Position.MaxValue * height);
+				rect2.Width = (int)((double)a.Vertices [0] / Position.MaxValue * width);
+				rect2.Height = (int)((double)((a.Origin.coordinates [1] + a.Vertices [1]) % Position.MaxValue) / Position.MaxValue * height);
 				rect2.Width = rect.Width + rect.Left > width ? width : rect2.Width;
 				g.FillRectangle (bnode, rect2);
 				g.DrawRectangle (Pens.Black, rect2);
@@ -323,8 +323,8 @@ namespace testCanApp
 			if (rect.Height + rect.Top > height && rect.Width + rect.Left > width) {
 				rect2.X = 0;
 				rect2.Y = 0;
-				rect2.Width = (int)((double)((a.Origin.coordinates [0] + a.Vertices [0]) % Position.MaxValue) / (double)Position.MaxValue * width);
-				rect2.Height = (int)((double)((a.Origin.coordinates [1] + a.Vertices [1]) % Position.MaxValue) / (double)Position.MaxValue * height);
+				rect2.Width = (int)((double)((a.Origin.coordinates [0] + a.Vertices [0]) % Position.MaxValue) / Position.MaxValue * width);
+				rect2.Height = (int)((double)((a.Origin.coordinates [1] + a.Vertices [1]) % Position.MaxValue) / Position.MaxValue * height);
 				g.FillRectangle (bnode, rect2);
 				g.DrawRectangle (Pens.Black, rect2);
 			}
